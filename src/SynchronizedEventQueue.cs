@@ -1,0 +1,96 @@
+using System.Threading; 
+ 
+namespace HSM 
+{ 
+    // Class SynchronizedEventQueue
+	public class SynchronizedEventQueue { 
+		protected EventQueue _anEventQ;             // there is one of these for each state machine
+		/// <summary>
+		/// Updated only under the queue lock; the counts stop Set being called when nobody waits,
+		/// which would leave a stale signal to wake a later waiter early.
+		/// </summary>
+		private int _consumersWaiting;				// how many threads are waiting (for deletion) since last signal
+		private int _producersWaiting;				// how many threads are waiting (for insertion) since last signal
+		/// <summary>
+		/// One event wakes producers and consumers alike; every waiter re-checks its condition in a
+		/// loop, so a wake meant for the other side is harmless, and it just waits again.
+		/// </summary>
+		private AutoResetEvent _available;          // behaves as a binary semaphore with auto resetting
+ 
+		// ctor
+		public SynchronizedEventQueue(int capacity) {
+			_anEventQ = new EventQueue(capacity);
+			_available = new AutoResetEvent(false);
+			_consumersWaiting = 0;
+			_producersWaiting = 0;
+		}
+
+		public bool Empty() {
+			lock(_anEventQ) {
+				return _anEventQ.Empty(); 
+			}
+		}                      
+
+		public void Add(Signal s) {
+			Add(s, 0.0, 0, null);
+		}
+		public void Add(Signal s, double dval) {
+			Add(s, dval, 0, null);
+		}
+		public void Add(Signal s, int ival) {
+			Add(s, 0.0, ival, null);
+		}
+		public void Add(Signal s, int ival, string str) {
+			Add(s, 0.0, ival, str);
+		}
+
+		public void Add(Signal s, double dval, int ival, string str) {
+
+		    Monitor.Enter(_anEventQ);				// lock the queue and other threads
+			try {
+				while (_anEventQ.Full()) {				// wait for qspace - this is a loop because the event queue
+                												// may be filled multiple times since signal
+					_producersWaiting++;
+					// The lock must be released before waiting, or the consumer that would make
+					// room could never enter Remove.
+					Monitor.Exit(_anEventQ);			// unlock the queue so others can pass beyond here
+					_available.WaitOne();				// wait until signal received
+					Monitor.Enter(_anEventQ);			// wait to reacquire the lock
+					_producersWaiting--;
+				}
+				_anEventQ.Insert(s, dval, ival, str);
+				// Signals at most one waiter per insertion; an AutoResetEvent releases a single
+				// thread.
+				if (_consumersWaiting > 0) 
+					_available.Set();					// at least one eligable consumer, so signal	
+			} finally {
+				Monitor.Exit(_anEventQ);
+			}
+		}
+			
+		public Event Remove() {
+			Monitor.Enter(_anEventQ);				// lock the queue and other threads
+			Event deleteEvent;
+			try {
+				while (_anEventQ.Empty()) {					// check if there is data in the Q - loop because may
+				    												// have been signaled in between new events (multiple signals)
+
+					_consumersWaiting++;
+					Monitor.Exit(_anEventQ);			// unlock the queue so others can pass beyond here
+					_available.WaitOne();				// wait until signal received
+					Monitor.Enter(_anEventQ);			// acquires a lock on queue
+					_consumersWaiting--;
+				}
+				// The returned Event is the slot object inside the ring; it is overwritten once
+				// the producers wrap around to it, so consumers must read it before that many more
+				// inserts.
+				deleteEvent = _anEventQ.Delete();	// remove this event from Q
+				if (_producersWaiting > 0) 
+					_available.Set();					// at least one eligable producer, so signal
+			} finally {
+				Monitor.Exit(_anEventQ);
+			}
+			return deleteEvent;			
+		}
+	}     
+}
