@@ -12,15 +12,16 @@ namespace HSM
 		private int _consumersWaiting;				// how many threads are waiting (for deletion) since last signal
 		private int _producersWaiting;				// how many threads are waiting (for insertion) since last signal
 		/// <summary>
-		/// One event wakes producers and consumers alike; every waiter re-checks its condition in a
-		/// loop, so a wake meant for the other side is harmless, and it just waits again.
+		/// Each side waits on its own event, so a wake meant for consumers is never taken by a producer.
 		/// </summary>
-		private AutoResetEvent _available;          // behaves as a binary semaphore with auto resetting
+		private AutoResetEvent _spaceAvailable;     // producers wait on this, consumers set it
+		private AutoResetEvent _dataAvailable;      // consumers wait on this, producers set it
  
 		// ctor
 		public SynchronizedEventQueue(int capacity) {
 			_anEventQ = new EventQueue(capacity);
-			_available = new AutoResetEvent(false);
+			_spaceAvailable = new AutoResetEvent(false);
+			_dataAvailable = new AutoResetEvent(false);
 			_consumersWaiting = 0;
 			_producersWaiting = 0;
 		}
@@ -54,7 +55,7 @@ namespace HSM
 					// The lock must be released before waiting, or the consumer that would make
 					// room could never enter Remove.
 					Monitor.Exit(_anEventQ);			// unlock the queue so others can pass beyond here
-					_available.WaitOne();				// wait until signal received
+					_spaceAvailable.WaitOne();			// wait until signal received
 					Monitor.Enter(_anEventQ);			// wait to reacquire the lock
 					_producersWaiting--;
 				}
@@ -62,7 +63,7 @@ namespace HSM
 				// Signals at most one waiter per insertion; an AutoResetEvent releases a single
 				// thread.
 				if (_consumersWaiting > 0) 
-					_available.Set();					// at least one eligable consumer, so signal	
+					_dataAvailable.Set();				// at least one eligable consumer, so signal	
 			} finally {
 				Monitor.Exit(_anEventQ);
 			}
@@ -77,16 +78,19 @@ namespace HSM
 
 					_consumersWaiting++;
 					Monitor.Exit(_anEventQ);			// unlock the queue so others can pass beyond here
-					_available.WaitOne();				// wait until signal received
+					_dataAvailable.WaitOne();			// wait until signal received
 					Monitor.Enter(_anEventQ);			// acquires a lock on queue
 					_consumersWaiting--;
 				}
-				// The returned Event is the slot object inside the ring; it is overwritten once
-				// the producers wrap around to it, so consumers must read it before that many more
-				// inserts.
-				deleteEvent = _anEventQ.Delete();	// remove this event from Q
+				// Delete hands out the ring's slot, which a waiting producer refills at once, so
+				// the caller gets a copy taken under the lock.
+				Event slot = _anEventQ.Delete();	// remove this event from Q
+				deleteEvent = new Event(slot._signal);
+				deleteEvent._double = slot._double;
+				deleteEvent._integer = slot._integer;
+				deleteEvent._string = slot._string;
 				if (_producersWaiting > 0) 
-					_available.Set();					// at least one eligable producer, so signal
+					_spaceAvailable.Set();				// at least one eligable producer, so signal
 			} finally {
 				Monitor.Exit(_anEventQ);
 			}
