@@ -12,9 +12,7 @@ namespace Example {
             Initialize(Top);
         }
 
-        /// <summary>
-        /// The name of the innermost state that the machine is in.
-        /// </summary>
+        // The name of the innermost state that the machine is in.
         public string CurrentStateName() {
             if (IsInState(Extending)) return "Extending";
             if (IsInState(Retracting)) return "Retracting";
@@ -73,10 +71,7 @@ namespace Example {
     }
 
     class Program {
-        /// <summary>
-        /// Posts each ProfilerEvents name in args, one a tick, to a queue that the main thread
-        /// drains into the profiler.
-        /// </summary>
+        // Posts each ProfilerEvents name in args, one a tick; the main thread hands them to the profiler.
         static void Main(string[] args) {
             var events = new List<ProfilerEvents>();
             foreach (string arg in args) {
