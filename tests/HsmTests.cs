@@ -13,32 +13,32 @@ namespace HSM.Tests {
         public readonly List<string> Log = new List<string>();
 
         public void Start() { Initialize(Top); }
-        public void Signal(Signal s) { SignalCurrentState(new Event(s)); }
+        public void Send(Signal s) { SignalCurrentState(new Event(s)); }
         public void Go(State target, bool toDeepHist = false) { TransitionState(target, toDeepHist); }
         public bool In(State s) { return IsInState(s); }
         public bool Above(State parent, State child) { return IsParent(parent, child); }
 
         // Logs and consumes Entry, Exit and Init; any other signal goes to the parent.
         State Handle(string name, Event e, State parent) {
-            if (e._signal != HSM.Signal.Entry && e._signal != HSM.Signal.Exit && e._signal != HSM.Signal.Init)
+            if (e._signal != Signal.Entry && e._signal != Signal.Exit && e._signal != Signal.Init)
                 return parent;
             Log.Add(name + " " + e);
             return null;
         }
 
         public State Top(Event e) {
-            if (e._signal == HSM.Signal.User) {
+            if (e._signal == Signal.User) {
                 Log.Add("Top User");
                 return null;
             }
             State parent = Handle("Top", e, null);
-            if (e._signal == HSM.Signal.Init) InitTransitionState(A);
+            if (e._signal == Signal.Init) InitTransitionState(A);
             return parent;
         }
         public State A(Event e) {
             State parent = Handle("A", e, Top);
-            if (e._signal == HSM.Signal.Init) InitTransitionState(A1);
-            return e._signal == HSM.Signal.DeepHistory ? null : parent;
+            if (e._signal == Signal.Init) InitTransitionState(A1);
+            return e._signal == Signal.DeepHistory ? null : parent;
         }
         public State A1(Event e) {
             if (e._signal != (Signal)ProfilerEvents.ExtendedTooFar) return Handle("A1", e, A);
@@ -80,8 +80,8 @@ namespace HSM.Tests {
         [Fact]
         public void AnUnhandledEventGoesUpToTheStateThatHandlesIt() {
             var m = Started();
-            m.Signal((Signal)ProfilerEvents.ExtendedTooFar);
-            m.Signal(Signal.User);
+            m.Send((Signal)ProfilerEvents.ExtendedTooFar);
+            m.Send(Signal.User);
             Assert.Equal(new[] { "A1 handled", "Top User" }, m.Log);
         }
 
@@ -117,7 +117,7 @@ namespace HSM.Tests {
             Assert.True(m.In(m.A1));
 
             var idle = new Machine();
-            Assert.StartsWith("SignalCurrentState: ERROR - current state is invalid!", Printed(() => idle.Signal(Signal.User)));
+            Assert.StartsWith("SignalCurrentState: ERROR - current state is invalid!", Printed(() => idle.Send(Signal.User)));
             Assert.Empty(idle.Log);
         }
 
