@@ -97,7 +97,6 @@ namespace Example {
                 Console.WriteLine("  now in " + profiler.CurrentStateName());
             }
             ticker.Stop();
-            Environment.Exit(0);    // the ticker's thread is a foreground thread
         }
     }
 }

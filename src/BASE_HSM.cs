@@ -113,23 +113,21 @@ namespace HSM {
             State entryState2;
             if (toDeepHist) {
                 // Deep history replaces the target with the recorded leaf, so the entry path runs
-                // down to that leaf instead of stopping at the parent.
-                newState = StateHistory.Retrieve(newState);		// retrieve true state (not history pseudostate)
-                if (newState == null) {
-                    Debug.Print("TransitionState: ERROR - RetrieveDeephist failed!");
-                    return;
-                }
+                // down to that leaf instead of stopping at the parent; with no leaf recorded, the
+                // target stays, and its Init enters its default.
+                State histState = StateHistory.Retrieve(newState);		// retrieve true state (not history pseudostate)
+                if (histState != null)
+                    newState = histState;
             }
             if (curState != null) {
                 entryState1 = curState(NullEvent);  // here, referring to this as entry state since we 'call' the parent to enter it
                 while (entryState1 != null && entryState1 != topState) {
-                    // Records history only for the nearest ancestor that handles DeepHistory
-                    // (returns null) and is not also an ancestor of the target, so moving within
-                    // that ancestor keeps its old record.
+                    // Records history for each ancestor that handles DeepHistory (returns null)
+                    // and is not also an ancestor of the target, so moving within that ancestor
+                    // keeps its old record.
                     if (entryState1(DeepHistoryEvent) == null &&
                         !IsParent(entryState1, newState)) {
                         StateHistory.Record(entryState1, curState);
-                        break;
                     }
                     entryState1 = entryState1(NullEvent);
                 }

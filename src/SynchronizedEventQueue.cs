@@ -61,9 +61,12 @@ namespace HSM
 				}
 				_anEventQ.Insert(s, dval, ival, str);
 				// Signals at most one waiter per insertion; an AutoResetEvent releases a single
-				// thread.
+				// thread, and a Set on an event that is already set is lost, so each woken thread
+				// passes the wake on while there is still room (below) or data (in Remove).
 				if (_consumersWaiting > 0) 
 					_dataAvailable.Set();				// at least one eligable consumer, so signal	
+				if (_producersWaiting > 0 && !_anEventQ.Full())
+					_spaceAvailable.Set();				// room left for another waiting producer
 			} finally {
 				Monitor.Exit(_anEventQ);
 			}
@@ -91,6 +94,8 @@ namespace HSM
 				deleteEvent._string = slot._string;
 				if (_producersWaiting > 0) 
 					_spaceAvailable.Set();				// at least one eligable producer, so signal
+				if (_consumersWaiting > 0 && !_anEventQ.Empty())
+					_dataAvailable.Set();				// data left for another waiting consumer
 			} finally {
 				Monitor.Exit(_anEventQ);
 			}

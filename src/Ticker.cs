@@ -24,6 +24,7 @@ namespace HSM {
                 // AutoResetEvent does not count, so several timer periods elapsed during a slow
                 // OnTick collapse into one tick.
                 _timeout.WaitOne();
+                if (_timer == null) return;         // Stop has run: the thread ends
                 if (OnTick != null) OnTick();
             }
 
@@ -46,7 +47,7 @@ namespace HSM {
         public void Stop() {
             _timer.Dispose();
             _timer = null;
-            _thread.Suspend();
+            _timeout.Set();     // wakes Run, which ends once a tick under way has finished
         }
     }
 }

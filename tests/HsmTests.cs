@@ -7,7 +7,8 @@ using Xunit;
 
 namespace HSM.Tests {
     /// <summary>
-    /// Top holds A and B; A holds A1, its initial child, and A2, and handles DeepHistory.
+    /// Top holds A and B; A holds A1, its initial child, and A2; A2 holds A21. A and A2 handle
+    /// DeepHistory.
     /// </summary>
     class Machine : BASE_HSM {
         public readonly List<string> Log = new List<string>();
@@ -45,7 +46,11 @@ namespace HSM.Tests {
             Log.Add("A1 handled");
             return null;
         }
-        public State A2(Event e) { return Handle("A2", e, A); }
+        public State A2(Event e) {
+            State parent = Handle("A2", e, A);
+            return e._signal == Signal.DeepHistory ? null : parent;
+        }
+        public State A21(Event e) { return Handle("A21", e, A2); }
         public State B(Event e) { return Handle("B", e, Top); }
     }
 
@@ -100,22 +105,20 @@ namespace HSM.Tests {
         }
 
         [Fact]
-        public void DeepHistoryReturnsToTheLeafThatWasLeft() {
+        public void DeepHistoryReturnsToTheLeafThatWasLeftOrElseEntersTheDefault() {
             var m = Started();
-            m.Go(m.A2);
+            m.Go(m.A, true);
+            Assert.Equal(new[] { "A1 Exit", "A Exit", "A Entry", "A Init", "A1 Entry", "A1 Init" }, m.Log);
+
+            m.Go(m.A21);
             m.Go(m.B);
             m.Log.Clear();
             m.Go(m.A, true);
-            Assert.Equal(new[] { "B Exit", "A Entry", "A2 Entry", "A2 Init" }, m.Log);
+            Assert.Equal(new[] { "B Exit", "A Entry", "A2 Entry", "A21 Entry", "A21 Init" }, m.Log);
         }
 
         [Fact]
         public void ErrorsArePrintedAndLeaveTheStateAsItWas() {
-            var m = Started();
-            Assert.Equal("TransitionState: ERROR - RetrieveDeephist failed!" + Environment.NewLine, Printed(() => m.Go(m.A, true)));
-            Assert.Empty(m.Log);
-            Assert.True(m.In(m.A1));
-
             var idle = new Machine();
             Assert.StartsWith("SignalCurrentState: ERROR - current state is invalid!", Printed(() => idle.Send(Signal.User)));
             Assert.Empty(idle.Log);

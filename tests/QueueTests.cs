@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using HSM;
 using Xunit;
@@ -53,6 +54,28 @@ namespace HSM.Tests {
             Event last = Within(q.Remove);
             Assert.Equal(new object[] { 8, "s" }, new object[] { last._integer, last._string });
             Assert.True(q.Empty());
+        }
+
+        [Fact]
+        public void BackToBackAddsWakeEachWaitingRemoveAndBackToBackRemovesEachWaitingAdd() {
+            var q = new SynchronizedEventQueue(2);
+            for (int i = 0; i < 10; i++) {
+                Task[] removes = { Task.Run(() => q.Remove()), Task.Run(() => q.Remove()) };
+                Thread.Sleep(50);
+                q.Add(Signal.User);
+                q.Add(Signal.User);
+                Assert.True(Task.WaitAll(removes, 5000), "a Remove sleeps while an event is queued");
+
+                q.Add(Signal.User);
+                q.Add(Signal.User);
+                Task[] adds = { Task.Run(() => q.Add(Signal.User)), Task.Run(() => q.Add(Signal.User)) };
+                Thread.Sleep(50);
+                q.Remove();
+                q.Remove();
+                Assert.True(Task.WaitAll(adds, 5000), "an Add sleeps while the queue has room");
+                q.Remove();
+                q.Remove();
+            }
         }
 
         [Fact]

@@ -29,5 +29,26 @@ namespace HSM.Tests {
             Thread.Sleep(200);
             Assert.Equal(stopped, ticks);
         }
+
+        [Fact]
+        public void StopLetsATickUnderWayFinishAndEndsTheThread() {
+            var gate = new object();
+            var inTick = new ManualResetEvent(false);
+            Thread tickThread = null;
+            var ticker = new Ticker(20, 0);
+            ticker.OnTick = () => {
+                lock (gate) {
+                    tickThread = Thread.CurrentThread;
+                    inTick.Set();
+                    Thread.Sleep(200);
+                }
+            };
+            ticker.Start();
+            Assert.True(inTick.WaitOne(5000));
+            ticker.Stop();
+            Assert.True(Monitor.TryEnter(gate, 5000), "the tick was frozen holding its lock");
+            Monitor.Exit(gate);
+            Assert.True(tickThread.Join(5000), "the ticker's thread did not end");
+        }
     }
 }
