@@ -44,7 +44,7 @@ namespace HSM {
                 // Takes the first slot that is either free or already owned by this parent, so an
                 // earlier entry for the same parent is overwritten, unless a later duplicate
                 // exists past a freed slot.
-                if (!(HistoryTable[i].Parent != null && HistoryTable[i].Parent != historyParent)) {
+                if (HistoryTable[i].Parent == null || HistoryTable[i].Parent == historyParent) {
                     HistoryTable[i].Parent = historyParent;
                     HistoryTable[i].Child = historyState;
                     return;
