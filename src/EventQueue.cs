@@ -54,11 +54,11 @@ namespace HSM {
         }
 
         public bool Empty() {
-            return ((Count == 0) ? true : false);
+            return Count == 0;
         }
 
         public bool Full() {
-            return ((Count == Capacity) ? true : false);
+            return Count == Capacity;
         }
 
         /// <summary>
